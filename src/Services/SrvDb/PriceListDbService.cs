@@ -1,14 +1,14 @@
-using _taltatia.DB.Models.Cen.Context;
-using _taltatia.DB.Models.Cen.DbIdeAllegroCentral;
-using _taltatia.DB.Models.Cen.DbOmegaCentral;
-using _taltatia.DB.Models.Cen.NotMapped;
-using _taltatia.DB.Models.Cen.Providers;
-using _taltatia8.ApiCalls.Models;
-using _taltatia8.ApiCalls.Models.Base;
-using _taltatia8.ApiCalls.Models.Base.ViewModels;
-using _taltatia8.ApiCalls.Models.PressingFlow;
-using _taltatia8.ApiCalls.Models.PressingFlow.Tracking;
-using _taltatia8.ApiCalls.Models.Tracking.Category;
+using _5net.DB.Models.Cen.Context;
+using _5net.DB.Models.Cen.DbIdeAllegroCentral;
+using _5net.DB.Models.Cen.DbOmegaCentral;
+using _5net.DB.Models.Cen.NotMapped;
+using _5net.DB.Models.Cen.Providers;
+using _5net8.ApiCalls.Models;
+using _5net8.ApiCalls.Models.Base;
+using _5net8.ApiCalls.Models.Base.ViewModels;
+using _5net8.ApiCalls.Models.PressingFlow;
+using _5net8.ApiCalls.Models.PressingFlow.Tracking;
+using _5net8.ApiCalls.Models.Tracking.Category;
 
 using ApiFactory2net8.Services.Stores;
 
