@@ -197,9 +197,9 @@ namespace ApiFactory2net8.Services.SrvDb
                 else
                 {
                     mt = mt.OrderByDescending(f => f.ord_ID);
-                    if (sof.Count.HasValue && sof.Count.Value > 0) mt = mt.Take(sof.Count.Value);
                     if (sof.StartDate.HasValue) mt = mt.Where(f => f.ord_DateOrder!.Value.Date >= sof.StartDate.Value);
                     if (sof.EndDate.HasValue) mt = mt.Where(f => f.ord_DateOrder!.Value.Date <= sof.EndDate.Value);
+                    if (sof.Count.HasValue && sof.Count.Value > 0) mt = mt.Take(sof.Count.Value);
                 }
 
                 var q = mt.Select(q => new SearchOrderPfRet
@@ -336,9 +336,9 @@ namespace ApiFactory2net8.Services.SrvDb
         public async Task SaveOrderFromPressFlow(TokenDetails td, PFOrder pfo)
         {
 
+            CheckOrderForOsirisAsync(td, pfo.ID_OrderPeressingFlow);
             FranquiaMem f = db.AllCountriesCS[td.Country];
             string cs = f.CS;
-            CheckOrderForOsirisAsync(td, pfo.ID_OrderPeressingFlow);
 
             DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
 
@@ -422,9 +422,9 @@ namespace ApiFactory2net8.Services.SrvDb
 
         public async Task SaveOrderFromOsiris(TokenDetails td, OsiCreateOrderCall ccl)
         {
+            CheckOrderForOsirisAsync(td, ccl.orderId);
             FranquiaMem f = db.AllCountriesCS[td.Country];
             string cs = f.CS;
-            CheckOrderForOsirisAsync(td, ccl.orderId);
             DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
 
             da.LogInformation("[{name}] from [{Country}] with role [{role}] called CreateOrderOsiris ",

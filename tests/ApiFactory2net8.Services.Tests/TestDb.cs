@@ -1,0 +1,45 @@
+using _5net.DB.Models.Cen.Providers;
+using _5net8.ApiCalls.Models.Base;
+using ApiFactory2net8.Services.Models.Config;
+using ApiFactory2net8.Services.Stores;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
+
+// The tests share the stand-in's SQLite catalogs: one class after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ApiFactory2net8.Services.Tests
+{
+    /// <summary>The settings a host hands the services, and fresh stand-in databases.</summary>
+    static class TestDb
+    {
+        public static readonly FranquiaStoreTest Store = new();
+        public static readonly TokenDetails Td = new() { Name = "shop1", Country = "FRT", Role = "app" };
+        public static readonly ApiKeyMem Ak = new() { Country = "FRT", CodigoLoja = 3160 };
+        public const string Maestro = "Data Source=localhost;Initial Catalog=DB_IDE_Maestro;User ID=sa;Password=x;TrustServerCertificate=True";
+        public static readonly IConfiguration Cfg = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["ConnectionStrings:Maestro"] = Maestro,
+            ["ConnectionStrings:Update"] = Maestro.Replace("DB_IDE_Maestro", "DCI_Update5net"),
+            ["ConnectionStrings:Logs"] = Maestro.Replace("DB_IDE_Maestro", "DB_IDE_Logs"),
+        }).Build();
+        public static readonly IOptions<MyDefs> Defs = Options.Create(new MyDefs { UsedCSMaestro = "Maestro", UsedCSUpdate = "Update", UsedCSLogs = "Logs" });
+
+        public static NullLogger<T> Log<T>() => NullLogger<T>.Instance;
+
+        /// <summary>The franchise database of country FRT (shop 3160), emptied.</summary>
+        public static DB_IDE_AllegroCentralContext Franchise(bool fresh = false) => Open(new DB_IDE_AllegroCentralContext(Store.GetConnectionStringByCountry("FRT")!), fresh);
+
+        public static T Open<T>(T ctx, bool fresh = true) where T : DbContext
+        {
+            if (fresh)
+            {
+                ctx.Database.EnsureDeleted();
+                ctx.Database.EnsureCreated();
+            }
+            return ctx;
+        }
+    }
+}
