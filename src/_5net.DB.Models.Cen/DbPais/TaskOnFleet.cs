@@ -8,7 +8,7 @@ namespace _5net.DB.Models.Cen.DbPais
         public Guid tof_Id { get; set; }
         public int tof_CodigoB2BCliente { get; set; }
         public int? tof_CodigoLoja { get; set; }
-        public int tof_Type { get; set; }
+        public char tof_Type { get; set; }
         public DateTime tof_DateCreation { get; set; }
         public DateTime? tof_DateUpdate { get; set; }
         public DateTime? tof_DateComplete { get; set; }

@@ -46,7 +46,7 @@ namespace _5net8.ApiCalls.Models.OnFleet
     public class OfTaskWM
     {
         public int B2BCodigo { get; set; }
-        public int Type { get; set; }
+        public char Type { get; set; }
         public DateTime DateReal { get; set; }
         public List<Ticket> Tickets { get; set; } = [];
 
