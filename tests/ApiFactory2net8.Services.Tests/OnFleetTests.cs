@@ -18,13 +18,6 @@ namespace ApiFactory2net8.Services.Tests
 
         public OnFleetTests() => Franchise(true).Dispose();
 
-        static void Seed(params object[] rows)
-        {
-            using var ctx = Franchise();
-            ctx.AddRange(rows);
-            ctx.SaveChanges();
-        }
-
         static B2BCliente Client(int code, string? dest = "dest", string? pick = null, string? deliver = null) => new()
         {
             bcl_Codigo = code, bcl_OnFleetDestinationId = dest, bcl_PickingDOW = pick ?? Tomorrow, bcl_DeliveryDOW = deliver ?? Tomorrow, bcl_DeliveryTour = "tour",

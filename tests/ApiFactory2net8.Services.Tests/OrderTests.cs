@@ -34,13 +34,6 @@ namespace ApiFactory2net8.Services.Tests
             }).ToList(),
         };
 
-        static void Seed(params object[] rows)
-        {
-            using var ctx = Franchise();
-            ctx.AddRange(rows);
-            ctx.SaveChanges();
-        }
-
         static PFOrder NewPFOrder(int id) => new()
         {
             ID_OrderPeressingFlow = id, ID_Client5asec = 53812, ID_PriceList = 404286, FirstName = "First", LastName = "Last",

@@ -32,6 +32,14 @@ namespace ApiFactory2net8.Services.Tests
         /// <summary>The franchise database of country FRT (shop 3160), emptied.</summary>
         public static DB_IDE_AllegroCentralContext Franchise(bool fresh = false) => Open(new DB_IDE_AllegroCentralContext(Store.GetConnectionStringByCountry("FRT")!), fresh);
 
+        /// <summary>Adds the rows to the franchise database.</summary>
+        public static void Seed(params object[] rows)
+        {
+            using var ctx = Franchise();
+            ctx.AddRange(rows);
+            ctx.SaveChanges();
+        }
+
         public static T Open<T>(T ctx, bool fresh = true) where T : DbContext
         {
             if (fresh)
