@@ -81,16 +81,27 @@ namespace ApiFactory2net8.Services.Tests
             Assert.Null(svc.GetApiKey("db-key", "LUT"));
         }
 
+        static void SetWindows(Action<ApiToken> set)
+        {
+            using var logs = Logs();
+            set(logs.ApiTokens.Single());
+            logs.SaveChanges();
+        }
+
         [Fact]
         public void RefreshTokenRenewsTheAccessToken()
         {
             var first = LogInWithDatabaseKey();
             var svc = NewAuthDb();
+            // The access token has expired; the refresh token is still good.
+            SetWindows(tk => (tk.atk_NBF, tk.atk_EXP) = (DateTime.Now.AddHours(-13), DateTime.Now.AddHours(-1)));
 
             var renewed = svc.GenerateTokenByRefreshToken(first.refreshToken, "till");
 
             Assert.Equal(first.refreshToken, renewed.refreshToken);
             Assert.Equal(("till", "ALROLIX", "FRT"), Validate(renewed.accessToken));
+            SetWindows(tk => (tk.atk_RefreshTokenNBF, tk.atk_RefreshTokenEXP) = (DateTime.Now.AddDays(-8), DateTime.Now.AddDays(-1)));
+            Assert.Throws<ExIncorrectRefreshToken>(() => svc.GenerateTokenByRefreshToken(first.refreshToken));
             Assert.Throws<ExInvalidRefreshToken>(() => svc.GenerateTokenByRefreshToken("not a token"));
             Assert.Throws<ExIncorrectRefreshToken>(() => svc.GenerateTokenByRefreshToken(new Encrypt4net8().Encrypt(Guid.NewGuid().ToString())));
         }

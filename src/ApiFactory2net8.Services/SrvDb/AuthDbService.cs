@@ -83,7 +83,7 @@ namespace ApiFactory2net8.Services.SrvDb
             ApiKeyMem? apk = null;
             using (DB_IDE_LogsContext db = GetDB_IDE_LogsContext(cs))
             {
-                var apt = db.ApiTokens.FirstOrDefault(f => f.atk_ID == Guid.Parse(sUserData) && f.atk_NBF <= dnow && f.atk_EXP >= dnow);
+                var apt = db.ApiTokens.FirstOrDefault(f => f.atk_ID == Guid.Parse(sUserData) && f.atk_RefreshTokenNBF <= dnow && f.atk_RefreshTokenEXP >= dnow);
                 if (apt == null) throw new ExIncorrectRefreshToken("Incorrect refresh token");
                 var apk1 = db.ApiKeys.FirstOrDefault(f => f.aky_ID == apt.atk_ID_ApiKey && f.aky_NBF <= dnow && f.aky_EXP >= dnow);
                 if (apk1 == null) throw new ExIncorrectRefreshToken("Incorrect refresh token (no api key)");
