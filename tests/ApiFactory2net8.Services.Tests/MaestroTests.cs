@@ -54,12 +54,15 @@ namespace ApiFactory2net8.Services.Tests
             var svc = new BusinessCenDbService(Log<BaseDbService>(), Store, Defs, Cfg);
             Assert.True(svc.IsShopAllowedInBC("EXT1"));
             Assert.False(svc.IsShopAllowedInBC("NONE"));
-            using (var f = Franchise())
+            foreach (var manages in new bool?[] { false, null })
             {
-                f.Lojas.Single().loj_ManagesB2B_BC = null;
-                f.SaveChanges();
+                using (var f = Franchise())
+                {
+                    f.Lojas.Single().loj_ManagesB2B_BC = manages;
+                    f.SaveChanges();
+                }
+                Assert.False(svc.IsShopAllowedInBC("EXT1"));
             }
-            Assert.False(svc.IsShopAllowedInBC("EXT1"));
         }
 
         [Fact]

@@ -111,9 +111,10 @@ namespace ApiFactory2net8.Services.Tests
         {
             var byAddress = Client(2, dest: null);
             (byAddress.bcl_DeliveryCity, byAddress.bcl_DeliveryStreet, byAddress.bcl_DeliveryStreetNr) = ("Paris", "Rue", "1");
-            Seed(Client(1), byAddress, Client(3, pick: OtherDay), Client(4, dest: null), Client(5), Task("of5", client: 5), Client(6), Task("of6", client: 6, daysAgo: 1));
+            Seed(Client(1), byAddress, Client(3, pick: OtherDay), Client(4, dest: null), Client(5), Task("of5", client: 5), Client(6), Task("of6", client: 6, daysAgo: 1),
+                Client(7), Task("of7", client: 7, type: 'D'));
 
-            Assert.Equal([1, 2, 6], svc.GetPickingUpClients(Ak).Select(c => c.bcl_Codigo).Order());
+            Assert.Equal([1, 2, 6, 7], svc.GetPickingUpClients(Ak).Select(c => c.bcl_Codigo).Order());
         }
 
         [Fact]
@@ -122,9 +123,10 @@ namespace ApiFactory2net8.Services.Tests
             var inTask = Ticket(2);
             inTask.tck_IdTaskOnFleet = Guid.NewGuid();
             Seed(Client(1), Client(2, deliver: OtherDay), Client(3), Task("of3", client: 3, type: 'D'),
-                Ticket(1), inTask, Ticket(3, status: "E"), Ticket(4, availableDaysAgo: 10), Ticket(5, client: 2), Ticket(6, client: 3), Ticket(7, status: "C"));
+                Ticket(1), inTask, Ticket(3, status: "E"), Ticket(4, availableDaysAgo: 10), Ticket(5, client: 2), Ticket(6, client: 3), Ticket(7, status: "C"),
+                Client(4), Task("of4", client: 4), Ticket(8, client: 4));
 
-            Assert.Equal([1, 7], svc.GetTckToSend(Ak).Select(s => s.Ticket.tck_Numero).Order());
+            Assert.Equal([1, 7, 8], svc.GetTckToSend(Ak).Select(s => s.Ticket.tck_Numero).Order());
         }
 
         [Fact]
@@ -143,12 +145,12 @@ namespace ApiFactory2net8.Services.Tests
         [Fact]
         public void SavesClientDestination()
         {
-            Seed(Client(1, dest: null));
+            Seed(Client(1, dest: null), Client(2, dest: "dest-2"));
 
             svc.UpdateB2BClienteDestId(new B2BCliente { bcl_Codigo = 1 }, "dest-9", Ak);
 
             using var ctx = Franchise();
-            Assert.Equal("dest-9", ctx.B2BClientes.Single().bcl_OnFleetDestinationId);
+            Assert.Equal(["dest-9", "dest-2"], ctx.B2BClientes.OrderBy(c => c.bcl_Codigo).Select(c => c.bcl_OnFleetDestinationId));
         }
 
         [Fact]

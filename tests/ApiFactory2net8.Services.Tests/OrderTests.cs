@@ -65,12 +65,14 @@ namespace ApiFactory2net8.Services.Tests
         public async Task DeletesOrderWithItsRows()
         {
             await svc.SaveOrderFromPressFlow(Td, NewPFOrder(501));
+            await svc.SaveOrderFromPressFlow(Td, NewPFOrder(502));
 
             svc.DeleteOrder(Td, 501, ESourceOrder.Franchising);
 
             Assert.False(svc.OrderExists(Td, 501, ESourceOrder.Franchising));
+            Assert.True(svc.OrderExists(Td, 502, ESourceOrder.Franchising));
             using var ctx = Franchise();
-            Assert.Equal((0, 0, 0), (ctx.OrdersDetails.Count(), ctx.OrdersDetailsServices.Count(), ctx.Orders_Covers.Count()));
+            Assert.Equal((2, 2, 2), (ctx.OrdersDetails.Count(), ctx.OrdersDetailsServices.Count(), ctx.Orders_Covers.Count()));
         }
 
         [Fact]
@@ -151,13 +153,15 @@ namespace ApiFactory2net8.Services.Tests
         {
             var exported = NewOrder(4, state: 3, ticket: 104);
             exported.ord_IdStatTicketExportedToAPIServ = 3;
-            Seed(NewTicket(101, "D"), NewTicket(104, "D"), NewOrder(1, state: 3, ticket: 101), NewOrder(2, state: 1), NewOrder(3, state: 3, ticket: 101, daysAgo: 9), exported);
+            var exportedWhenConfirmed = NewOrder(5, state: 3, ticket: 104);
+            exportedWhenConfirmed.ord_IdStatTicketExportedToAPIServ = 2;
+            Seed(NewTicket(101, "D"), NewTicket(104, "D"), NewOrder(1, state: 3, ticket: 101), NewOrder(2, state: 1), NewOrder(3, state: 3, ticket: 101, daysAgo: 9), exported, exportedWhenConfirmed);
 
             var ret = await svc.GetOrdersToSendToPFAsync(Td, DateTime.Today.AddDays(-2));
-            Assert.Equal(1, ret.Single().ID_OrderPeressingFlow);
+            Assert.Equal([1, 5], ret.Select(o => o.ID_OrderPeressingFlow).Order());
 
             await svc.UpdateSendDateToAPIAsync(Td, 1, ESourceOrder.Franchising, EStateOrder.Concluida);
-            Assert.Empty(await svc.GetOrdersToSendToPFAsync(Td, DateTime.Today.AddDays(-2)));
+            Assert.Equal(5, (await svc.GetOrdersToSendToPFAsync(Td, DateTime.Today.AddDays(-2))).Single().ID_OrderPeressingFlow);
         }
 
         [Fact]
