@@ -22,6 +22,7 @@ if (args.Length < 2)
 }
 
 var cfg = new ConfigurationBuilder().SetBasePath(AppContext.BaseDirectory).AddJsonFile("appsettings.json").Build();
+SecretsStore.Load(cfg);
 using var sp = new ServiceCollection()
     .AddLogging(b => b.AddConsole().SetMinimumLevel(LogLevel.Warning))
     .AddSingleton<IConfiguration>(cfg)

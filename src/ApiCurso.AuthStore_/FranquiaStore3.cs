@@ -11,16 +11,16 @@ namespace ApiFactory2net8.Services.Stores
     {
         public override void SetupConnectionStrings()
         {
-            AllCountriesCS[$"CHT"] = new FranquiaMem(28, "CH", 9911, 200695, 50474, $"Data Source=sqldev01.example;Initial Catalog=DB_IDE_AllegroCentral_0028;User ID=sa;Password=<DEV_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"LUT"] = new FranquiaMem(230, "LU", 9911, 200695, 50474, $"Data Source=sqldev01.example;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password=<DEV_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"FRT"] = new FranquiaMem(141, "FR", 3160, 404286, 53812, $"Data Source=sqldev01.example;Initial Catalog=DB_IDE_AllegroCentral_0141;User ID=sa;Password=<DEV_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"CHS"] = new FranquiaMem(28, "CH", 9911, 200695, 50474, $"Data Source=sqlstage01.example;Initial Catalog=DB_IDE_AllegroCentral_0028;User ID=sa;Password=<STAGE_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"LUS"] = new FranquiaMem(230, "LU", 9911, 200695, 50474, $"Data Source=sqlstage01.example;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password=<STAGE_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"FRS"] = new FranquiaMem(141, "FR", 3160, 404286, 53812, $"Data Source=sqlstage01.example;Initial Catalog=DB_IDE_AllegroCentral_0141;User ID=sa;Password=<STAGE_DB_PASSWORD>;TrustServerCertificate=True;");
+            AllCountriesCS[$"CHT"] = new FranquiaMem(28, "CH", 9911, 200695, 50474, $"Data Source=sqldev01.example;Initial Catalog=DB_IDE_AllegroCentral_0028;User ID=sa;Password={Environment.GetEnvironmentVariable("DEV_DB_PASSWORD")};");
+            AllCountriesCS[$"LUT"] = new FranquiaMem(230, "LU", 9911, 200695, 50474, $"Data Source=sqldev01.example;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password={Environment.GetEnvironmentVariable("DEV_DB_PASSWORD")};");
+            AllCountriesCS[$"FRT"] = new FranquiaMem(141, "FR", 3160, 404286, 53812, $"Data Source=sqldev01.example;Initial Catalog=DB_IDE_AllegroCentral_0141;User ID=sa;Password={Environment.GetEnvironmentVariable("DEV_DB_PASSWORD")};");
+            AllCountriesCS[$"CHS"] = new FranquiaMem(28, "CH", 9911, 200695, 50474, $"Data Source=sqlstage01.example;Initial Catalog=DB_IDE_AllegroCentral_0028;User ID=sa;Password={Environment.GetEnvironmentVariable("STAGE_DB_PASSWORD")};");
+            AllCountriesCS[$"LUS"] = new FranquiaMem(230, "LU", 9911, 200695, 50474, $"Data Source=sqlstage01.example;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password={Environment.GetEnvironmentVariable("STAGE_DB_PASSWORD")};");
+            AllCountriesCS[$"FRS"] = new FranquiaMem(141, "FR", 3160, 404286, 53812, $"Data Source=sqlstage01.example;Initial Catalog=DB_IDE_AllegroCentral_0141;User ID=sa;Password={Environment.GetEnvironmentVariable("STAGE_DB_PASSWORD")};");
 
-            AllCountriesCS[$"CH"] = new FranquiaMem(28, "CH", 3160, 200695, 50474, $"Data Source=sqlprod01.example,1440;Initial Catalog=DB_IDE_AllegroCentral_0028;User ID=sa;Password=<PROD_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"LU"] = new FranquiaMem(230, "LU", 3160, 200695, 50474, $"Data Source=sqlprod01.example,1440;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password=<PROD_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"FR"] = new FranquiaMem(141, "FR", 3160, 404286, 53812, $"Data Source=sqlprod01.example,1440;Initial Catalog=DB_IDE_AllegroCentral_0141;User ID=sa;Password=<PROD_DB_PASSWORD>;TrustServerCertificate=True;");
+            AllCountriesCS[$"CH"] = new FranquiaMem(28, "CH", 3160, 200695, 50474, $"Data Source=sqlprod01.example,1440;Initial Catalog=DB_IDE_AllegroCentral_0028;User ID=sa;Password={Environment.GetEnvironmentVariable("PROD_DB_PASSWORD")};");
+            AllCountriesCS[$"LU"] = new FranquiaMem(230, "LU", 3160, 200695, 50474, $"Data Source=sqlprod01.example,1440;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password={Environment.GetEnvironmentVariable("PROD_DB_PASSWORD")};");
+            AllCountriesCS[$"FR"] = new FranquiaMem(141, "FR", 3160, 404286, 53812, $"Data Source=sqlprod01.example,1440;Initial Catalog=DB_IDE_AllegroCentral_0141;User ID=sa;Password={Environment.GetEnvironmentVariable("PROD_DB_PASSWORD")};");
         }
     }
 
@@ -34,16 +34,16 @@ namespace ApiFactory2net8.Services.Stores
         public void SetupConnectionStringsDemo()
         {
 
-            AllCountriesCS[$"CHT"] = new FranquiaMem(28, "CH", 9911, 200695, 50474, $"Data Source=sqldev01.example;Initial Catalog=DB_IDE_AllegroCentral_0028;User ID=sa;Password=<DEV_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"LUT"] = new FranquiaMem(230, "LU", 9911, 200695, 50474, $"Data Source=sqldev01.example;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password=<DEV_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"FRT"] = new FranquiaMem(141, "FR", 3160, 404286, 53812, $"Data Source=sqldev01.example;Initial Catalog=DB_IDE_AllegroCentral_0141;User ID=sa;Password=<DEV_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"CHS"] = new FranquiaMem(230, "CH", 9911, 200695, 50474, $"Data Source=sqlstage01.example;Initial Catalog=DB_IDE_AllegroCentral_0028;User ID=sa;Password=<STAGE_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"LUS"] = new FranquiaMem(230, "LU", 9911, 200695, 50474, $"Data Source=sqlstage01.example;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password=<STAGE_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"FRS"] = new FranquiaMem(141, "FR", 3160, 404286, 53812, $"Data Source=sqlstage01.example;Initial Catalog=DB_IDE_AllegroCentral_0141;User ID=sa;Password=<STAGE_DB_PASSWORD>;TrustServerCertificate=True;");
+            AllCountriesCS[$"CHT"] = new FranquiaMem(28, "CH", 9911, 200695, 50474, $"Data Source=sqldev01.example;Initial Catalog=DB_IDE_AllegroCentral_0028;User ID=sa;Password={Environment.GetEnvironmentVariable("DEV_DB_PASSWORD")};");
+            AllCountriesCS[$"LUT"] = new FranquiaMem(230, "LU", 9911, 200695, 50474, $"Data Source=sqldev01.example;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password={Environment.GetEnvironmentVariable("DEV_DB_PASSWORD")};");
+            AllCountriesCS[$"FRT"] = new FranquiaMem(141, "FR", 3160, 404286, 53812, $"Data Source=sqldev01.example;Initial Catalog=DB_IDE_AllegroCentral_0141;User ID=sa;Password={Environment.GetEnvironmentVariable("DEV_DB_PASSWORD")};");
+            AllCountriesCS[$"CHS"] = new FranquiaMem(28, "CH", 9911, 200695, 50474, $"Data Source=sqlstage01.example;Initial Catalog=DB_IDE_AllegroCentral_0028;User ID=sa;Password={Environment.GetEnvironmentVariable("STAGE_DB_PASSWORD")};");
+            AllCountriesCS[$"LUS"] = new FranquiaMem(230, "LU", 9911, 200695, 50474, $"Data Source=sqlstage01.example;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password={Environment.GetEnvironmentVariable("STAGE_DB_PASSWORD")};");
+            AllCountriesCS[$"FRS"] = new FranquiaMem(141, "FR", 3160, 404286, 53812, $"Data Source=sqlstage01.example;Initial Catalog=DB_IDE_AllegroCentral_0141;User ID=sa;Password={Environment.GetEnvironmentVariable("STAGE_DB_PASSWORD")};");
 
-            AllCountriesCS[$"CH"] = new FranquiaMem(230, "CH", 3160, 200695, 50474, $"Data Source=sqlprod01.example\\SQLMAIN;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password=<PROD_INSTANCE_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"LU"] = new FranquiaMem(230, "LU", 3160, 200695, 50474, $"Data Source=sqlprod01.example\\SQLMAIN;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password=<PROD_INSTANCE_DB_PASSWORD>;TrustServerCertificate=True;");
-            AllCountriesCS[$"FR"] = new FranquiaMem(141, "FR", 3160, 404286, 53812, $"Data Source=sqlprod01.example\\SQLMAIN;Initial Catalog=DB_IDE_AllegroCentral_0141;User ID=sa;Password=<PROD_INSTANCE_DB_PASSWORD>;TrustServerCertificate=True;");
+            AllCountriesCS[$"CH"] = new FranquiaMem(28, "CH", 3160, 200695, 50474, $"Data Source=sqlprod01.example\\SQLMAIN;Initial Catalog=DB_IDE_AllegroCentral_0028;User ID=sa;Password={Environment.GetEnvironmentVariable("PROD_INSTANCE_DB_PASSWORD")};");
+            AllCountriesCS[$"LU"] = new FranquiaMem(230, "LU", 3160, 200695, 50474, $"Data Source=sqlprod01.example\\SQLMAIN;Initial Catalog=DB_IDE_AllegroCentral_0230;User ID=sa;Password={Environment.GetEnvironmentVariable("PROD_INSTANCE_DB_PASSWORD")};");
+            AllCountriesCS[$"FR"] = new FranquiaMem(141, "FR", 3160, 404286, 53812, $"Data Source=sqlprod01.example\\SQLMAIN;Initial Catalog=DB_IDE_AllegroCentral_0141;User ID=sa;Password={Environment.GetEnvironmentVariable("PROD_INSTANCE_DB_PASSWORD")};");
         }
         public void SaveToJson(string FullName = "")
         {

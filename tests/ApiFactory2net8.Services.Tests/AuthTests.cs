@@ -10,6 +10,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.IdentityModel.Tokens;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
+using System.Text;
 using Xunit;
 using static ApiFactory2net8.Services.Tests.TestDb;
 
@@ -22,7 +23,7 @@ namespace ApiFactory2net8.Services.Tests
         {
             var p = new JwtSecurityTokenHandler().ValidateToken(jwt, new TokenValidationParameters
             {
-                IssuerSigningKey = new SymmetricSecurityKey(SecretsStore.SecretKeyBytes),
+                IssuerSigningKey = new SymmetricSecurityKey(Encoding.ASCII.GetBytes(Cfg["Secrets:SecretKey"]!)),
                 ValidateIssuer = false,
                 ValidateAudience = false,
             }, out _);
@@ -71,7 +72,9 @@ namespace ApiFactory2net8.Services.Tests
             using (var logs = Logs())
             {
                 var tk = Assert.Single(logs.ApiTokens);
-                Assert.Equal(Guid.Parse(new Encrypt4net8().Decrypt(tr.refreshToken)), tk.atk_ID);
+                Assert.Equal(Guid.Parse(new Encrypt4net8(Cfg["Secrets:EncryptKey"], null).Decrypt(tr.refreshToken)), tk.atk_ID);
+                Assert.NotEqual(tr.refreshToken, new Encrypt4net8().Encrypt(tk.atk_ID.ToString()));
+                Assert.Equal(tk.atk_ID.ToString(), Validate(tr.accessToken, ClaimTypes.UserData).Item3);
                 Assert.Equal((7, "till", "FRT"), (tk.atk_ID_ApiKey, tk.atk_Name, tk.atk_CountryISO));
             }
             var svc = NewAuthDb();

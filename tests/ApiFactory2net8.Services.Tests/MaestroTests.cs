@@ -8,6 +8,7 @@ using ApiFactory2net8.Services.Extensions;
 using ApiFactory2net8.Services.SrvDb;
 using ApiFactory2net8.Services.Stores;
 using ApiFactory2net8.Services.Web;
+using Microsoft.Data.SqlClient;
 using Xunit;
 using static ApiFactory2net8.Services.Tests.TestDb;
 
@@ -35,6 +36,14 @@ namespace ApiFactory2net8.Services.Tests
         {
             Assert.Contains("Initial Catalog=DB_IDE_AllegroCentral_0141", Store.GetConnectionStringByCountry("FRT"));
             Assert.Equal(("", false, true), (Store.GetConnectionStringByCountry("XX"), Store.CountyExists("XX"), Store.CountyExists("LUT")));
+            // Each country has one code and the catalog of that code; no password nor trusted certificate is built in.
+            var all = Store.AllCountriesCS.Concat(new FranquiaStoreJSON().AllCountriesCS).ToList();
+            foreach (var (key, f) in all)
+            {
+                var b = new SqlConnectionStringBuilder(f.CS);
+                Assert.Equal((key[..2], all.First(e => e.Value.IsoCountry == f.IsoCountry).Value.CodigoCountry, $"DB_IDE_AllegroCentral_{f.CodigoCountry:0000}", "", false),
+                    (f.IsoCountry, f.CodigoCountry, b.InitialCatalog, b.Password, b.TrustServerCertificate));
+            }
 
             var saved = new FranquiaStoreJSON();
             saved.AllCountriesCS.Remove("CH");

@@ -24,7 +24,13 @@ namespace ApiFactory2net8.Services.Tests
             ["ConnectionStrings:Maestro"] = Maestro,
             ["ConnectionStrings:Update"] = Maestro.Replace("DB_IDE_Maestro", "DCI_Update5net"),
             ["ConnectionStrings:Logs"] = Maestro.Replace("DB_IDE_Maestro", "DB_IDE_Logs"),
+            ["Secrets:SecretKey"] = "the signing key of the tests' host, 32 bytes or more",
+            ["Secrets:EncryptKey"] = "the encryption key of the tests' host",
         }).Build();
+        /// <summary>What a host does at its start: the keys of its settings.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void LoadSecrets() => SecretsStore.Load(Cfg);
+
         public static readonly IOptions<MyDefs> Defs = Options.Create(new MyDefs { UsedCSMaestro = "Maestro", UsedCSUpdate = "Update", UsedCSLogs = "Logs" });
 
         public static NullLogger<T> Log<T>() => NullLogger<T>.Instance;

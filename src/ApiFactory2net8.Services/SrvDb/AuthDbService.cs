@@ -108,7 +108,7 @@ namespace ApiFactory2net8.Services.SrvDb
             var dataid = Guid.NewGuid();
             var e4 = new Encrypt4net8();
             var Data = e4.Encrypt(dataid.ToString());
-            string sToken = GetToken(apiKey, an, dnow, DeltaExpToken, Data);
+            string sToken = GetToken(apiKey, an, dnow, DeltaExpToken, dataid.ToString());
             var refToken = Data;
             using (DB_IDE_LogsContext db = GetDB_IDE_LogsContext(cs))
             {
