@@ -31,7 +31,7 @@ namespace ApiFactory2net8.Services.Models
 
     public override int GetHashCode()
     {
-      int tot = CodigoB2BCliente.GetHashCode() * 10001 + TeamId.GetHashCode() * 1001 + DestId.GetHashCode() * 101 + IsPickup.GetHashCode();
+      int tot = CodigoB2BCliente.GetHashCode() * 10001 + (TeamId?.GetHashCode() ?? 0) * 1001 + (DestId?.GetHashCode() ?? 0) * 101 + IsPickup.GetHashCode();
       return tot;
     }
   }

@@ -26,7 +26,7 @@ namespace ApiFactory2net8.Services.Models
         public override string ToString()
         {
             if (Tickets.Count > 0)
-                return Tickets.Count.ToString() + Tickets.FirstOrDefault().B2BCliente.ToString();
+                return Tickets.Count.ToString() + Tickets.FirstOrDefault().B2BCliente?.ToString();
             else
                 return "EMPTY";
         }

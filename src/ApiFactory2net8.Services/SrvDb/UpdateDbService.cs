@@ -201,7 +201,7 @@ namespace ApiFactory2net8.Services.SrvDb
         if (fra != null)
         {
           var csc = csM.Replace("DB_IDE_Maestro", fra.fra_BancoDados);
-          var dcc = new DB_IDE_AllegroCentralContext(csc);
+          using var dcc = new DB_IDE_AllegroCentralContext(csc);
           ret = new UpdDetails();
           foreach (var prop in props)
           {

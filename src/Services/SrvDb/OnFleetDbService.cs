@@ -20,7 +20,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
 
         FranquiaMem fak = db.AllCountriesCS[ak.Country];
         var connectionString = fak.CS;
-        var ctx = GetDB_IDE_AllegroCentralContext(connectionString);
+        using var ctx = GetDB_IDE_AllegroCentralContext(connectionString);
 
         if (ctx != null)
         {
@@ -43,7 +43,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
     {
         FranquiaMem fak = db.AllCountriesCS[ak.Country];
         var connectionString = fak.CS;
-        var ctx = GetDB_IDE_AllegroCentralContext(connectionString);
+        using var ctx = GetDB_IDE_AllegroCentralContext(connectionString);
 
         var tof = ctx.TasksOnFleet.FirstOrDefault(f => f.tof_CodigoB2BCliente == ofTask.B2BCodigo && f.tof_Type == ofTask.Type && f.tof_DateCreation.Date == ofTask.DateReal.Date);
         if (tof == null)
@@ -90,7 +90,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
     {
         FranquiaMem fak = db.AllCountriesCS[ak.Country];
         var connectionString = fak.CS;
-        var ctx = GetDB_IDE_AllegroCentralContext(connectionString);
+        using var ctx = GetDB_IDE_AllegroCentralContext(connectionString);
 
         if (ctx != null)
         {
@@ -231,7 +231,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
         if (tckFld != null) 
             tikt = tckFld.value;
 
-        var ctx = GetDB_IDE_AllegroCentralContext(connectionString);
+        using var ctx = GetDB_IDE_AllegroCentralContext(connectionString);
 
         var tof = ctx.TasksOnFleet.FirstOrDefault(f => f.tof_CodigoB2BCliente == bcl.CodigoB2BCliente && f.tof_Type == (tsk.pickupTask ? 'P' : 'D') && f.tof_DateCreation.Date == DateTime.Now.Date);
         if (tof == null)

@@ -72,7 +72,7 @@ namespace ApiFactory2net8.Services.SrvDb
 					result = pdb.PlDefWebs.FromSqlRaw(PressingFilter).ToList();
 				}
 				catch (Exception)
-				{ }
+				{ throw; }
 			}
 
 			return result;

@@ -25,7 +25,7 @@ namespace ApiFactory2net8.Services.SrvDb
         {
             FranquiaMem f = db.AllCountriesCS[CountryISO];
             string cs = f.CS;
-            DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
+            using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
             List<Order> ret = ctx.Orders.Include(o => o.OrdersDetails!).
                 ThenInclude(f => f.OrdersDetailsServices).
                 Include(f => f.Orders_Covers).
@@ -41,7 +41,7 @@ namespace ApiFactory2net8.Services.SrvDb
 
             FranquiaMem franq = db.AllCountriesCS[sCountry];
             string cs = franq.CS;
-            DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
+            using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
             List<Order> lOrderDate = ctx.Orders.Where(f => f.ord_ShopCodeProduction == franq.CodigoLoja &&
                                     f.ord_OrderSourceID == ordSource && f.ord_NumTicket != null).
                                     OrderByDescending(f => f.ord_DateOrder).Take(nbrOfOrdToRetrieve).ToList();
@@ -141,7 +141,7 @@ namespace ApiFactory2net8.Services.SrvDb
             string tmp = (emtel == null ? string.Empty : emtel.Trim());
             if (!string.IsNullOrWhiteSpace(tmp))
             {
-                var patt = @"[A-z0-9._%+-]+@[A-z0-9.-]+\.[A-z]{2,6}";
+                var patt = @"[A-Za-z0-9._%+-]+@[A-Za-z0-9.-]+\.[A-Za-z]{2,6}";
                 Regex reg = new Regex(patt);
                 string email = "";
                 string phone = "";
@@ -220,6 +220,7 @@ namespace ApiFactory2net8.Services.SrvDb
                 catch (Exception ex)
                 {
                     da.LogError(ex, ex.Message);
+                    throw;
                 }
             }
             return ret;
@@ -293,6 +294,7 @@ namespace ApiFactory2net8.Services.SrvDb
             using (DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs))
             {
                 var ord = ctx.Orders.FirstOrDefault(f => f.ord_IDExternal == idExternal && f.ord_OrderSourceID == (int)eso);
+                if (ord == null) throw new Exception($"Invalid orderid [{idExternal}]. The order does not exists");
                 ord.ord_DateExportTicketToAPIServ = DateTime.Now;
                 ord.ord_IdStatTicketExportedToAPIServ = (int)est;
                 await ctx.SaveChangesAsync();
@@ -340,7 +342,7 @@ namespace ApiFactory2net8.Services.SrvDb
             FranquiaMem f = db.AllCountriesCS[td.Country];
             string cs = f.CS;
 
-            DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
+            using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
 
             da.LogInformation("[{name}] from [{Country}] with role [{role}] called SaveOrderFromPressFlow ",
                                 td.Name, td.Country, td.Role);
@@ -425,7 +427,7 @@ namespace ApiFactory2net8.Services.SrvDb
             CheckOrderForOsirisAsync(td, ccl.orderId);
             FranquiaMem f = db.AllCountriesCS[td.Country];
             string cs = f.CS;
-            DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
+            using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
 
             da.LogInformation("[{name}] from [{Country}] with role [{role}] called CreateOrderOsiris ",
                                     td.Name, td.Country, td.Role);
@@ -473,7 +475,7 @@ namespace ApiFactory2net8.Services.SrvDb
         {
             FranquiaMem franq = db.AllCountriesCS[sCountry];
             string cs = franq.CS;
-            DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
+            using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
 
             var ord = ctx.Orders.FirstOrDefault(f => f.ord_ShopCodeProduction == franq.CodigoLoja && f.ord_IDExternal == ordIdExternal &&
                         f.ord_OrderSourceID == ordSource);
@@ -546,7 +548,7 @@ namespace ApiFactory2net8.Services.SrvDb
 
             FranquiaMem franq = db.AllCountriesCS[td.Country];
             string cs = franq.CS;
-            DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
+            using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
 
             Order? ord = ctx.Orders.FirstOrDefault(f => f.ord_ShopCodeProduction == franq.CodigoLoja && f.ord_IDExternal ==ExternalOrderId);
             if (ord == null) throw new Exception("Invalid order (null)");

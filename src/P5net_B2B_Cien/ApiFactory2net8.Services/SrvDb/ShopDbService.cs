@@ -42,7 +42,7 @@ namespace ApiFactory2net8.Services.SrvDb
 
           var csfra = csM.Replace("DB_IDE_Maestro", fra.fra_BancoDados);
           
-          DB_IDE_AllegroCentralContext dbv = new DB_IDE_AllegroCentralContext(csfra);
+          using DB_IDE_AllegroCentralContext dbv = new DB_IDE_AllegroCentralContext(csfra);
 
 
           // migração 5net next
