@@ -178,7 +178,7 @@ namespace ApiFactory2net8.Services.SrvDb
         public ApiKeyMem? GetApiKey(string sApiKey, string CountryISO)
         {
             ApiKeyMem? h = null;
-            da.LogInformation("AK lookup");
+            log.LogInformation("AK lookup");
             using (DB_IDE_LogsContext db = GetDB_IDE_LogsContext(cs))
             {
                 ApiKey? k = null;
@@ -189,9 +189,9 @@ namespace ApiFactory2net8.Services.SrvDb
                 if (k != null) h = new ApiKeyMemA(k);
             }
             if (h != null)
-                da.LogDebug(h.DbName ?? "");
+                log.LogDebug(h.DbName ?? "");
             else
-                da.LogDebug("akm null");
+                log.LogDebug("akm null");
             return h;
         }
 

@@ -6,15 +6,15 @@ namespace ApiFactory2net8.Services.SrvDb
 {
     public class BaseDbService
     {
-        protected readonly ILogger da;
+        protected readonly ILogger log;
 
-        protected readonly IFranquiaStore db;
+        protected readonly IFranquiaStore franquias;
 
         public BaseDbService(ILogger logger, IFranquiaStore franquiaStore)
         {
-            da = logger;
+            log = logger;
 
-            db = franquiaStore;
+            franquias = franquiaStore;
         }
 
         public DB_IDE_AllegroCentralContext GetDB_IDE_AllegroCentralContext(string cs)

@@ -22,7 +22,7 @@ namespace ApiFactory2net8.Services.SrvDb
             StringBuilder sbErr = new StringBuilder();
             List<PFB2BClient> resp = new List<PFB2BClient>();
             List<LogAlteracaoTabelaServico> lstLog = [];
-            var fra = db.AllCountriesCS[td.Country];
+            var fra = franquias.AllCountriesCS[td.Country];
             string cs = fra.CS;
             using (var dbIde = GetDB_IDE_AllegroCentralContext(cs))
             {

@@ -16,9 +16,9 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
 {
     public void UpdatePickupTask(OfTaskCompletedRes ofr, ApiKeyMem ak)
     {
-        da.LogDebug("TaskComplete: " + ofr.taskId);
+        log.LogDebug("TaskComplete: " + ofr.taskId);
 
-        FranquiaMem fak = db.AllCountriesCS[ak.Country];
+        FranquiaMem fak = franquias.AllCountriesCS[ak.Country];
         var connectionString = fak.CS;
         using var ctx = GetDB_IDE_AllegroCentralContext(connectionString);
 
@@ -35,13 +35,13 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
                 ctx.SaveChanges();
             }
             else
-                da.LogDebug("Le TaskOnFleet n'existe pas dans la BDD " + ofr.taskId + " : " + ofr.Serialize().ReplaceLineEndings(" | "));
+                log.LogDebug("Le TaskOnFleet n'existe pas dans la BDD " + ofr.taskId + " : " + ofr.Serialize().ReplaceLineEndings(" | "));
         }
     }
 
     public void InsertIfNewOfTask(OfTaskWM ofTask, ApiKeyMem ak)
     {
-        FranquiaMem fak = db.AllCountriesCS[ak.Country];
+        FranquiaMem fak = franquias.AllCountriesCS[ak.Country];
         var connectionString = fak.CS;
         using var ctx = GetDB_IDE_AllegroCentralContext(connectionString);
 
@@ -66,7 +66,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
 
     public void TestTPS(ApiKeyMem ak)
     {
-        FranquiaMem fak = db.AllCountriesCS[ak.Country];
+        FranquiaMem fak = franquias.AllCountriesCS[ak.Country];
         var connectionString = fak.CS;
         var ctx = GetDB_IDE_AllegroCentralContext(connectionString);
 
@@ -88,7 +88,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
     // tickets=2595,4396|2595,4706|2595,4813|2595,4814
     public void UpdateDeliveryDateTicketsFromTask(OfTaskCompletedRes ofr, ApiKeyMem ak)
     {
-        FranquiaMem fak = db.AllCountriesCS[ak.Country];
+        FranquiaMem fak = franquias.AllCountriesCS[ak.Country];
         var connectionString = fak.CS;
         using var ctx = GetDB_IDE_AllegroCentralContext(connectionString);
 
@@ -102,7 +102,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
             }
             else
             {
-                da.LogDebug("Le TaskOnFleet n'existe pas dans la BDD " + ofr.taskId + " : " + ofr.Serialize().ReplaceLineEndings(" | "));
+                log.LogDebug("Le TaskOnFleet n'existe pas dans la BDD " + ofr.taskId + " : " + ofr.Serialize().ReplaceLineEndings(" | "));
                 return;
             }
 
@@ -150,7 +150,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
                         });
                     }
                     else
-                        da.LogDebug($"Ticket not found {ser}, {nr}");
+                        log.LogDebug($"Ticket not found {ser}, {nr}");
                 }
             }
             ctx.SaveChanges();
@@ -161,7 +161,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
     public List<B2BCliente> GetPickingUpClients(ApiKeyMem ak)
     {
         List<B2BCliente> rs = [];
-        FranquiaMem fak = db.AllCountriesCS[ak.Country];
+        FranquiaMem fak = franquias.AllCountriesCS[ak.Country];
         var connectionString = fak.CS;
         int nextDays = 0;
 
@@ -183,7 +183,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
 
     public List<OfTckB2B2Send> GetTckToSend(ApiKeyMem ak)
     {
-        FranquiaMem fak = db.AllCountriesCS[ak.Country];
+        FranquiaMem fak = franquias.AllCountriesCS[ak.Country];
         var connectionString = fak.CS;
         int nextDays = -7;
 
@@ -221,7 +221,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
 
     public Guid? InsertNewOfTask(OfTask tsk, B2BCliTask bcl, ApiKeyMem ak)
     {
-        FranquiaMem fak = db.AllCountriesCS[ak.Country];
+        FranquiaMem fak = franquias.AllCountriesCS[ak.Country];
         var connectionString = fak.CS;
         Guid? OfTaskID = null;
 
@@ -258,7 +258,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
 
     public void UpdateB2BClienteDestId(B2BCliente bcl, string DestId, ApiKeyMem ak)
     {
-        FranquiaMem fak = db.AllCountriesCS[ak.Country];
+        FranquiaMem fak = franquias.AllCountriesCS[ak.Country];
         var connectionString = fak.CS;
 
         using (var ctx = GetDB_IDE_AllegroCentralContext(connectionString))
@@ -270,7 +270,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
 
     public void UpdateIdTofOnTickets(ApiKeyMem ak, List<GrOfTckB2B2Send> lsql)
     {
-        FranquiaMem fak = db.AllCountriesCS[ak.Country];
+        FranquiaMem fak = franquias.AllCountriesCS[ak.Country];
         var connectionString = fak.CS;
 
         if (ak.CodigoLoja != null)

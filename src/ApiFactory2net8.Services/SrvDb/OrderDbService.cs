@@ -23,7 +23,7 @@ namespace ApiFactory2net8.Services.SrvDb
 
         public List<Order> GetOrdersProxy(string CountryISO, int CL)
         {
-            FranquiaMem f = db.AllCountriesCS[CountryISO];
+            FranquiaMem f = franquias.AllCountriesCS[CountryISO];
             string cs = f.CS;
             using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
             List<Order> ret = ctx.Orders.Include(o => o.OrdersDetails!).
@@ -39,7 +39,7 @@ namespace ApiFactory2net8.Services.SrvDb
         {
             StringBuilder sb = new StringBuilder();
 
-            FranquiaMem franq = db.AllCountriesCS[sCountry];
+            FranquiaMem franq = franquias.AllCountriesCS[sCountry];
             string cs = franq.CS;
             using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
             List<Order> lOrderDate = ctx.Orders.Where(f => f.ord_ShopCodeProduction == franq.CodigoLoja &&
@@ -56,10 +56,10 @@ namespace ApiFactory2net8.Services.SrvDb
         public async Task<PFOrder> GetPfTicketOrder(TokenDetails td, int IdExternal, ESourceOrder OrderSource)
         {
 
-            FranquiaMem f = db.AllCountriesCS[td.Country];
+            FranquiaMem f = franquias.AllCountriesCS[td.Country];
             string cs = f.CS;
 
-            da.LogInformation("[{name}] from [{Country}] with role [{role}] called Get PF order  ",
+            log.LogInformation("[{name}] from [{Country}] with role [{role}] called Get PF order  ",
                                 td.Name, td.Country, td.Role);
 
             PFOrder pfo;
@@ -178,8 +178,8 @@ namespace ApiFactory2net8.Services.SrvDb
         }
         public List<SearchOrderPfRet> SearchOrdersToSendToPFAsync(TokenDetails td, SearchOrdersFields sof, ESourceOrder esrco = ESourceOrder.Franchising)
         {
-            FranquiaMem f = db.AllCountriesCS[td.Country];
-            da.LogInformation("[{name}] from [{Country}] with role [{role}] called SearchOrdersToSendToPFAsync  ",
+            FranquiaMem f = franquias.AllCountriesCS[td.Country];
+            log.LogInformation("[{name}] from [{Country}] with role [{role}] called SearchOrdersToSendToPFAsync  ",
                                 td.Name, td.Country, td.Role);
             string cs = f.CS;
 
@@ -219,7 +219,7 @@ namespace ApiFactory2net8.Services.SrvDb
                 }
                 catch (Exception ex)
                 {
-                    da.LogError(ex, ex.Message);
+                    log.LogError(ex, ex.Message);
                     throw;
                 }
             }
@@ -228,8 +228,8 @@ namespace ApiFactory2net8.Services.SrvDb
 
         public async Task<List<PFOrder>> GetOrdersToSendToPFAsync(TokenDetails td, DateTime StartDate, EStateOrder esto = EStateOrder.Confirmada, ESourceOrder esrco = ESourceOrder.Franchising)
         {
-            FranquiaMem f = db.AllCountriesCS[td.Country];
-            da.LogInformation("[{name}] from [{Country}] with role [{role}] called Get PF order  ",
+            FranquiaMem f = franquias.AllCountriesCS[td.Country];
+            log.LogInformation("[{name}] from [{Country}] with role [{role}] called Get PF order  ",
                                 td.Name, td.Country, td.Role);
             string cs = f.CS;
 
@@ -284,7 +284,7 @@ namespace ApiFactory2net8.Services.SrvDb
         public async Task UpdateSendDateToAPIAsync(TokenDetails td, int idExternal, ESourceOrder eso, EStateOrder est)
         {
 
-            FranquiaMem f = db.AllCountriesCS[td.Country];
+            FranquiaMem f = franquias.AllCountriesCS[td.Country];
             string cs = f.CS;
 
             await UpdateSendDateToAPIAsync(cs, idExternal, eso, est);
@@ -305,7 +305,7 @@ namespace ApiFactory2net8.Services.SrvDb
         public bool OrderExists(TokenDetails td, int idExternal, ESourceOrder eso)
         {
 
-            FranquiaMem f = db.AllCountriesCS[td.Country];
+            FranquiaMem f = franquias.AllCountriesCS[td.Country];
             string cs = f.CS;
 
             using (DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs))
@@ -318,7 +318,7 @@ namespace ApiFactory2net8.Services.SrvDb
         public void DeleteOrder(TokenDetails td, int id, ESourceOrder eso)
         {
 
-            FranquiaMem f = db.AllCountriesCS[td.Country];
+            FranquiaMem f = franquias.AllCountriesCS[td.Country];
             string cs = f.CS;
 
             using (DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs))
@@ -339,15 +339,15 @@ namespace ApiFactory2net8.Services.SrvDb
         {
 
             CheckOrderForOsirisAsync(td, pfo.ID_OrderPeressingFlow);
-            FranquiaMem f = db.AllCountriesCS[td.Country];
+            FranquiaMem f = franquias.AllCountriesCS[td.Country];
             string cs = f.CS;
 
             using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
 
-            da.LogInformation("[{name}] from [{Country}] with role [{role}] called SaveOrderFromPressFlow ",
+            log.LogInformation("[{name}] from [{Country}] with role [{role}] called SaveOrderFromPressFlow ",
                                 td.Name, td.Country, td.Role);
 
-            da.LogInformation(pfo.Serialize());
+            log.LogInformation(pfo.Serialize());
 
             var ordexists = await ctx.Orders.AnyAsync(f => f.ord_IDExternal == pfo.ID_OrderPeressingFlow && f.ord_OrderTypeID == 12 && f.ord_OrderSourceID == 12);
             if (ordexists) throw new Exception($"Invalid orderid [{pfo.ID_OrderPeressingFlow}]. The order already exists");
@@ -413,11 +413,11 @@ namespace ApiFactory2net8.Services.SrvDb
             {
                 ctx.Orders.Add(ord);
                 await ctx.SaveChangesAsync();
-                da.LogInformation("Oder : " + ord.ord_ID.ToString() + " saved ");
+                log.LogInformation("Oder : " + ord.ord_ID.ToString() + " saved ");
             }
             catch (Exception ex)
             {
-                da.LogError("SaveOrderFromPressFlow\r\n" + ex.GetAllMessage("\r\n====================\r\n"));
+                log.LogError("SaveOrderFromPressFlow\r\n" + ex.GetAllMessage("\r\n====================\r\n"));
                 throw;
             }
         }
@@ -425,11 +425,11 @@ namespace ApiFactory2net8.Services.SrvDb
         public async Task SaveOrderFromOsiris(TokenDetails td, OsiCreateOrderCall ccl)
         {
             CheckOrderForOsirisAsync(td, ccl.orderId);
-            FranquiaMem f = db.AllCountriesCS[td.Country];
+            FranquiaMem f = franquias.AllCountriesCS[td.Country];
             string cs = f.CS;
             using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
 
-            da.LogInformation("[{name}] from [{Country}] with role [{role}] called CreateOrderOsiris ",
+            log.LogInformation("[{name}] from [{Country}] with role [{role}] called CreateOrderOsiris ",
                                     td.Name, td.Country, td.Role);
             var ordexists = await ctx.Orders.AnyAsync(f => f.ord_IDExternal == ccl.orderId && f.ord_OrderSourceID == 11);
             if (ordexists) throw new Exception($"Invalid orderid [{ccl.orderId}]. The order already exists");
@@ -464,7 +464,7 @@ namespace ApiFactory2net8.Services.SrvDb
             {
                 ctx.Orders.Add(ord);
                 await ctx.SaveChangesAsync();
-                da.LogInformation("Oder : " + ord.ord_ID.ToString() + " saved ");
+                log.LogInformation("Oder : " + ord.ord_ID.ToString() + " saved ");
             }
             catch (Exception)
             {
@@ -473,7 +473,7 @@ namespace ApiFactory2net8.Services.SrvDb
         }
         public OsiOrderUpdateSend? GetOrderDetailsforOsiris(string sCountry, int ordSource, int ordIdExternal)
         {
-            FranquiaMem franq = db.AllCountriesCS[sCountry];
+            FranquiaMem franq = franquias.AllCountriesCS[sCountry];
             string cs = franq.CS;
             using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
 
@@ -534,19 +534,19 @@ namespace ApiFactory2net8.Services.SrvDb
         private void CheckOrderForOsirisAsync(TokenDetails td, int orderId)
         {
             string? authError = "";
-            if (td == null) { authError = "SaveOrderFromOsiris: Token details null"; da.LogError(authError); throw new Exception(authError); }
-            if (!db.CountyExists(td.Country)) { authError = $"Invalid country [{td.Country}]"; da.LogError(authError); throw new Exception(authError); }
+            if (td == null) { authError = "SaveOrderFromOsiris: Token details null"; log.LogError(authError); throw new Exception(authError); }
+            if (!franquias.CountyExists(td.Country)) { authError = $"Invalid country [{td.Country}]"; log.LogError(authError); throw new Exception(authError); }
 
             StringBuilder sb = new StringBuilder();
             if (orderId == 0) sb.AppendLine($"Invalid orderid [{orderId}]");
-            if (sb.ToString() != "") { da.LogError(sb.ToString()); throw new Exception(sb.ToString()); }
+            if (sb.ToString() != "") { log.LogError(sb.ToString()); throw new Exception(sb.ToString()); }
         }
         #endregion
         #region Deliver Order
         public async Task DeliverOrderByExternalId(TokenDetails td, Int32 ExternalOrderId, System.DateTime deliveryDate)
         {
 
-            FranquiaMem franq = db.AllCountriesCS[td.Country];
+            FranquiaMem franq = franquias.AllCountriesCS[td.Country];
             string cs = franq.CS;
             using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
 
@@ -580,7 +580,7 @@ namespace ApiFactory2net8.Services.SrvDb
             }
             catch (Exception ex)
             {
-                da.LogError(ex, ex.Message);
+                log.LogError(ex, ex.Message);
                 throw;
             }
         }

@@ -34,7 +34,7 @@ namespace ApiFactory2net8.Services.SrvDb
 			var result = new List<PlDefWeb>();
 			var logs = new List<LogAlteracaoTabelaServico>();
 
-			var cs = db.AllCountriesCS[td.Country].CS;
+			var cs = franquias.AllCountriesCS[td.Country].CS;
 			using (var pdb = GetDB_IDE_AllegroCentralContext(cs))
 			{
 				try
@@ -82,7 +82,7 @@ namespace ApiFactory2net8.Services.SrvDb
 			var rv = new StringBuilder();
 			PFPriceList result = null;
 
-			var cs = db.AllCountriesCS[td.Country].CS;
+			var cs = franquias.AllCountriesCS[td.Country].CS;
 			using (var pdb = GetDB_IDE_AllegroCentralContext(cs))
 			{
 				try
@@ -127,7 +127,7 @@ namespace ApiFactory2net8.Services.SrvDb
 		{
 			var result = new List<PFPLShortWithGroup>();
 
-			var cs = db.AllCountriesCS[td.Country].CS;
+			var cs = franquias.AllCountriesCS[td.Country].CS;
 			using (var pdb = GetDB_IDE_AllegroCentralContext(cs))
 			{
 				try
@@ -169,7 +169,7 @@ namespace ApiFactory2net8.Services.SrvDb
 		{
 			var result = new List<PFPLShort>();
 
-			var cs = db.AllCountriesCS[td.Country].CS;
+			var cs = franquias.AllCountriesCS[td.Country].CS;
 			using (var pdb = GetDB_IDE_AllegroCentralContext(cs))
 			{
 				try
@@ -194,7 +194,7 @@ namespace ApiFactory2net8.Services.SrvDb
 		{
 			var result = new List<PFPLShort>();
 
-			var cs = db.AllCountriesCS[td.Country].CS;
+			var cs = franquias.AllCountriesCS[td.Country].CS;
 			using (var pdb = GetDB_IDE_AllegroCentralContext(cs))
 			{
 				try
@@ -227,7 +227,7 @@ namespace ApiFactory2net8.Services.SrvDb
 		{
 			var result = new List<PFPLShort>();
 
-			var cs = db.AllCountriesCS[td.Country].CS;
+			var cs = franquias.AllCountriesCS[td.Country].CS;
 			using (var pdb = GetDB_IDE_AllegroCentralContext(cs))
 			{
 				try
@@ -253,7 +253,7 @@ namespace ApiFactory2net8.Services.SrvDb
 		{
 			var result = new List<PFService>();
 
-			var cs = db.AllCountriesCS[td.Country].CS;
+			var cs = franquias.AllCountriesCS[td.Country].CS;
 			using (var pdb = GetDB_IDE_AllegroCentralContext(cs))
 			{
 				try
@@ -297,7 +297,7 @@ namespace ApiFactory2net8.Services.SrvDb
 		{
 			var result = new List<PFPLShort>();
 
-			var cs = db.AllCountriesCS[td.Country].CS;
+			var cs = franquias.AllCountriesCS[td.Country].CS;
 			using (var pdb = GetDB_IDE_AllegroCentralContext(cs))
 			{
 				try
