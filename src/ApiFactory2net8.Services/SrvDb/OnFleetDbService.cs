@@ -174,7 +174,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
             rs.AddRange(ctx.B2BClientes.Where(b => b.bcl_PickingDOW != null && b.bcl_PickingDOW.Contains(nrj.ToString())
                 && (!string.IsNullOrWhiteSpace(b.bcl_OnFleetDestinationId) || (!string.IsNullOrWhiteSpace(b.bcl_DeliveryCity) && !string.IsNullOrWhiteSpace(b.bcl_DeliveryStreet) && !string.IsNullOrWhiteSpace(b.bcl_DeliveryStreetNr))) 
 
-                && ctx.TasksOnFleet.Where(f => f.tof_DateCreation.Date == dt2 && f.tof_Type == 80 && f.tof_CodigoB2BCliente == b.bcl_Codigo).Count() == 0
+                && ctx.TasksOnFleet.Where(f => f.tof_DateCreation.Date == dt2 && f.tof_Type == 'P' && f.tof_CodigoB2BCliente == b.bcl_Codigo).Count() == 0
             ).ToList());
         }
 
@@ -205,7 +205,7 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
 
                     && f.t.TicketPecas.Where(f => f.tkp_Status == "D" || f.tkp_Status == "C").Count() > 0
                     && f.t.TicketPecas.Max(f => f.tkp_DataDisponibilizacao) > ds
-                    && ctx.TasksOnFleet.Where(o => o.tof_DateCreation.Date == dt && o.tof_Type == 68 && o.tof_CodigoB2BCliente == f.t.tck_CodigoClienteB2B).Count()==0
+                    && ctx.TasksOnFleet.Where(o => o.tof_DateCreation.Date == dt && o.tof_Type == 'D' && o.tof_CodigoB2BCliente == f.t.tck_CodigoClienteB2B).Count()==0
                 )
                 .Select(f => new OfTckB2B2Send
                 {

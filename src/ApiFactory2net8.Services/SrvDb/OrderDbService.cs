@@ -188,7 +188,7 @@ namespace ApiFactory2net8.Services.SrvDb
             {
                 var mt = ctx.Orders.Include(f => f.Loja).Where(f => f.ord_IDExternal != null)
                                 .AsQueryable();
-                mt = mt.Where(f => f.ord_IDExternal != null && f.ord_StateOrderID != null && f.ord_DateOrder != null && f.ord_OrderSourceID == 12);
+                mt = mt.Where(f => f.ord_IDExternal != null && f.ord_StateOrderID != null && f.ord_DateOrder != null && f.ord_OrderSourceID == (int)ESourceOrder.Franchising);
 
                 if (sof.NrCommande.HasValue)
                 {
@@ -349,7 +349,7 @@ namespace ApiFactory2net8.Services.SrvDb
 
             log.LogInformation(pfo.Serialize());
 
-            var ordexists = await ctx.Orders.AnyAsync(f => f.ord_IDExternal == pfo.ID_OrderPeressingFlow && f.ord_OrderTypeID == 12 && f.ord_OrderSourceID == 12);
+            var ordexists = await ctx.Orders.AnyAsync(f => f.ord_IDExternal == pfo.ID_OrderPeressingFlow && f.ord_OrderTypeID == 12 && f.ord_OrderSourceID == (int)ESourceOrder.Franchising);
             if (ordexists) throw new Exception($"Invalid orderid [{pfo.ID_OrderPeressingFlow}]. The order already exists");
 
             StringBuilder sb = new StringBuilder();
@@ -375,7 +375,7 @@ namespace ApiFactory2net8.Services.SrvDb
                 ord_Route = pfo.LogisticRoute,
                 ord_customerType = 12,
                 ord_OrderTypeID = 12,
-                ord_OrderSourceID = 12,
+                ord_OrderSourceID = (int)ESourceOrder.Franchising,
                 Ticket = null
             };
             foreach (PFOrderDetail art in pfo.Details)
