@@ -30,7 +30,7 @@ namespace ApiFactory2net8.Services.SrvDb
                 ThenInclude(f => f.OrdersDetailsServices).
                 Include(f => f.Orders_Covers).
                 Where(o => o.ord_StateOrderID == 1 && (o.ord_ShopCodeProduction == CL || o.ord_ShopCodeProduction == null) &&
-                            o.ord_OrderSourceID != 0 && o.ord_NumTicket == null).OrderBy(o => o.ord_DateOrder).ToList<Order>();
+                            o.ord_OrderSourceID != 0 && o.ord_NumTicket == null).OrderBy(o => o.ord_DateOrder).ToList();
 
             return ret;
         }
@@ -186,8 +186,7 @@ namespace ApiFactory2net8.Services.SrvDb
             List<SearchOrderPfRet> ret = new List<SearchOrderPfRet>();
             using (DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs))
             {
-                var mt = ctx.Orders.Include(f => f.Loja).Where(f => f.ord_IDExternal != null)
-                                .AsQueryable();
+                var mt = ctx.Orders.Include(f => f.Loja).Where(f => f.ord_IDExternal != null);
                 mt = mt.Where(f => f.ord_IDExternal != null && f.ord_StateOrderID != null && f.ord_DateOrder != null && f.ord_OrderSourceID == (int)ESourceOrder.Franchising);
 
                 if (sof.NrCommande.HasValue)

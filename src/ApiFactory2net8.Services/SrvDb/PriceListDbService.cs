@@ -138,7 +138,7 @@ namespace ApiFactory2net8.Services.SrvDb
 									on new { emp = tps.tps_CodigoEmpresaLoja, codigo = tps.tps_Codigo } equals
 									 new { emp = tpsi.tsi_CodigoEmpresaLoja, codigo = tpsi.tsi_CodigoTabelaPrecoServico }
 						where !OnlyConsiergerie || tps.tps_Home.HasValue && tps.tps_Home.Value
-						select new { tps, tpsi }).AsQueryable().Select(q => q.tpsi.tsi_CodigoPeca);
+						select new { tps, tpsi }).Select(q => q.tpsi.tsi_CodigoPeca);
 					var arti = d.ToList().Distinct();
 					var ar = pdb.Pecas.WhereBulkContains(arti, "pea_Codigo");
 					var r = ar.Select(p =>
@@ -264,7 +264,7 @@ namespace ApiFactory2net8.Services.SrvDb
 									on new { emp = tps.tps_CodigoEmpresaLoja, codigo = tps.tps_Codigo } equals
 									 new { emp = tpsi.tsi_CodigoEmpresaLoja, codigo = tpsi.tsi_CodigoTabelaPrecoServico }
 						where !OnlyConsiergerie || tps.tps_Home.HasValue && tps.tps_Home.Value
-						select new { tps, tpsi }).AsQueryable().Select(q => q.tpsi.tsi_CodigoServico);
+						select new { tps, tpsi }).Select(q => q.tpsi.tsi_CodigoServico);
 					var svr = d.ToList().Distinct();
 					var ar = pdb.Servicos.WhereBulkContains(svr, "svr_Codigo");
 					var r = ar.Select(s =>
@@ -272,7 +272,7 @@ namespace ApiFactory2net8.Services.SrvDb
 					{
 						Codigo = s.svr_Codigo,
 						Name = s.svr_Nome,
-						CodigoGroup = (int?)s.svr_CodigoGrupo,
+						CodigoGroup = s.svr_CodigoGrupo,
 						TauxTVA = s.svr_PctImposto
 					}).ToList();
 
