@@ -18,10 +18,7 @@ namespace ApiFactory2net8.Services.SrvDb
 
         public List<PFB2BClient> GetB2BClients(TokenDetails td, bool OnlyPressingFlow)
         {
-            string errLog = "";
-            StringBuilder sbErr = new StringBuilder();
             List<PFB2BClient> resp = new List<PFB2BClient>();
-            List<LogAlteracaoTabelaServico> lstLog = [];
             var fra = franquias.AllCountriesCS[td.Country];
             string cs = fra.CS;
             using (var dbIde = GetDB_IDE_AllegroCentralContext(cs))

@@ -30,46 +30,19 @@ namespace ApiFactory2net8.Services.SrvDb
 		public List<PlDefWeb> GetPriceListsWeb(TokenDetails td, bool OnlyPressingFlow)
 		{
 			var sql = "";
-			var rv = new StringBuilder();
 			var result = new List<PlDefWeb>();
-			var logs = new List<LogAlteracaoTabelaServico>();
 
 			var cs = franquias.AllCountriesCS[td.Country].CS;
 			using (var pdb = GetDB_IDE_AllegroCentralContext(cs))
 			{
 				try
 				{
-					var PressingFilter = "";
 					if (OnlyPressingFlow)
-						PressingFilter = @"
-
-            select	tps_Codigo as Codigo, 
-                    tps_Nome as Name, 
-                    (select max(l2.lts_DataLog) from LogAlteracaoTabelaServico l2
-						             where  tps.tps_CodigoEmpresaLoja = l2.lts_CodigoEmpresaLoja  
-								            and tps_Codigo = l2.lts_CodigoTabelaPrecoServico ) as LastChangeDate, 
-                    null as UserWhoChanged
-            from	TabelaPrecoServico tps
-            where	
-                    tps.tps_Home=1 
-";
+						sql = PlSqls.SelPlConsiergerie;
 					else
-						PressingFilter = @"
-            select	tps_Codigo as Codigo, 
-                    tps_Nome as Name, 
-                    lts_DataLog as LastChangeDate, 
-                    lts_NomeOperadorOperouAcorde as UserWhoChanged
-            from	TabelaPrecoServico tps
-            left join	LogAlteracaoTabelaServico l on 
-			            tps.tps_CodigoEmpresaLoja = l.lts_CodigoEmpresaLoja  and 
-			            tps_Codigo = l.lts_CodigoTabelaPrecoServico
-            where	l.lts_DataLog is null or 
-		            l.lts_DataLog = (select max(lts_DataLog) from LogAlteracaoTabelaServico l2
-						             where  tps.tps_CodigoEmpresaLoja = l2.lts_CodigoEmpresaLoja  
-								            and tps_Codigo = l2.lts_CodigoTabelaPrecoServico )
-            ";
+						sql = PlSqls.SelPl;
 
-					result = pdb.PlDefWebs.FromSqlRaw(PressingFilter).ToList();
+					result = pdb.PlDefWebs.FromSqlRaw(sql).ToList();
 				}
 				catch (Exception)
 				{ throw; }
@@ -79,7 +52,6 @@ namespace ApiFactory2net8.Services.SrvDb
 		}
 		public PFPriceList GetPriceListsWebByCodigo(TokenDetails td, int Codigo)
 		{
-			var rv = new StringBuilder();
 			PFPriceList result = null;
 
 			var cs = franquias.AllCountriesCS[td.Country].CS;
