@@ -177,7 +177,7 @@ namespace ApiFactory2net8.Services.SrvDb
 
         public ApiKeyMem? GetApiKey(string sApiKey, string CountryISO)
         {
-            ApiKeyMem? h = null;
+            ApiKeyMem? akm = null;
             log.LogInformation("AK lookup");
             using (DB_IDE_LogsContext db = GetDB_IDE_LogsContext(cs))
             {
@@ -186,13 +186,13 @@ namespace ApiFactory2net8.Services.SrvDb
                     k = db.ApiKeys.FirstOrDefault(f => f.aky_KeyVaue == sApiKey && f.aky_CountryISO == CountryISO);
                 else
                     k = db.ApiKeys.FirstOrDefault(f => f.aky_KeyVaue == sApiKey);
-                if (k != null) h = new ApiKeyMemA(k);
+                if (k != null) akm = new ApiKeyMemA(k);
             }
-            if (h != null)
-                log.LogDebug(h.DbName ?? "");
+            if (akm != null)
+                log.LogDebug(akm.DbName ?? "");
             else
                 log.LogDebug("akm null");
-            return h;
+            return akm;
         }
 
         public string GetConnectionStringForCountry(string ISOCountry)

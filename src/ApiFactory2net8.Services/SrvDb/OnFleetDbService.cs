@@ -24,13 +24,13 @@ public class OnFleetDbService(ILogger<OnFleetDbService> logger, IFranquiaStore f
 
         if (ctx != null)
         {
-            var td = ctx.TasksOnFleet.FirstOrDefault(f => f.tof_OfTaskId == ofr.data.task.id);
-            if (td != null)
+            var tof = ctx.TasksOnFleet.FirstOrDefault(f => f.tof_OfTaskId == ofr.data.task.id);
+            if (tof != null)
             {
-                td.tof_DateUpdate = DateTime.Now;
-                td.tof_OfDestId = ofr.data.task.destination.id;
-                td.tof_DateComplete = ofr.time.ToDateTimeFromMillisec();
-                td.tof_WorkerName = ofr.workerName;
+                tof.tof_DateUpdate = DateTime.Now;
+                tof.tof_OfDestId = ofr.data.task.destination.id;
+                tof.tof_DateComplete = ofr.time.ToDateTimeFromMillisec();
+                tof.tof_WorkerName = ofr.workerName;
 
                 ctx.SaveChanges();
             }

@@ -337,7 +337,7 @@ namespace ApiFactory2net8.Services.SrvDb
         public async Task SaveOrderFromPressFlow(TokenDetails td, PFOrder pfo)
         {
 
-            CheckOrderForOsirisAsync(td, pfo.ID_OrderPeressingFlow);
+            CheckOrderForOsiris(td, pfo.ID_OrderPeressingFlow);
             FranquiaMem f = franquias.AllCountriesCS[td.Country];
             string cs = f.CS;
 
@@ -423,7 +423,7 @@ namespace ApiFactory2net8.Services.SrvDb
 
         public async Task SaveOrderFromOsiris(TokenDetails td, OsiCreateOrderCall ccl)
         {
-            CheckOrderForOsirisAsync(td, ccl.orderId);
+            CheckOrderForOsiris(td, ccl.orderId);
             FranquiaMem f = franquias.AllCountriesCS[td.Country];
             string cs = f.CS;
             using DB_IDE_AllegroCentralContext ctx = GetDB_IDE_AllegroCentralContext(cs);
@@ -530,7 +530,7 @@ namespace ApiFactory2net8.Services.SrvDb
 
 
         #region Orders from Osiris
-        private void CheckOrderForOsirisAsync(TokenDetails td, int orderId)
+        private void CheckOrderForOsiris(TokenDetails td, int orderId)
         {
             string? authError = "";
             if (td == null) { authError = "SaveOrderFromOsiris: Token details null"; log.LogError(authError); throw new Exception(authError); }

@@ -50,8 +50,8 @@ namespace ApiFactory2net8.Services.Stores
             if (string.IsNullOrWhiteSpace(FullName))
             {
                 string fileName = $"Franquias.json";
-                var aqsm = Assembly.GetExecutingAssembly();
-                string path = Path.GetDirectoryName(aqsm.Location);
+                var assembly = Assembly.GetExecutingAssembly();
+                string path = Path.GetDirectoryName(assembly.Location);
                 FullName = $"{path}/{fileName}";
             }
 
@@ -63,8 +63,8 @@ namespace ApiFactory2net8.Services.Stores
             if (string.IsNullOrWhiteSpace(FullName))
             {
                 string fileName = $"Franquias.json";
-                var aqsm = Assembly.GetExecutingAssembly();
-                string path = Path.GetDirectoryName(aqsm.Location);
+                var assembly = Assembly.GetExecutingAssembly();
+                string path = Path.GetDirectoryName(assembly.Location);
                 FullName = $"{path}/{fileName}";
             }
 
