@@ -1,11 +1,9 @@
-using _5net.DB.Models.Cen.DbIdeAllegroCentral;
 using _5net8.ApiCalls.Models.Base;
 using _5net8.ApiCalls.Models.PressingFlow;
 using ApiFactory2net8.Services.Stores;
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 
 namespace ApiFactory2net8.Services.SrvDb
 {

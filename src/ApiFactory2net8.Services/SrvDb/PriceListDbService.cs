@@ -19,7 +19,6 @@ using Microsoft.Extensions.Options;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 
 namespace ApiFactory2net8.Services.SrvDb
 {
